@@ -111,7 +111,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($"{nameof(Dispose)}");
             try
             {
-                foreach (AraknisPort port in Ports) { port.dispose(); }
+                foreach (AraknisPort port in Ports) { port.setStop(); }
                 // The lock keeps this from closing a session another call is using.
                 lock (telnetLock) { disconnect(); }
             }
@@ -216,7 +216,7 @@ namespace SOLNOTEC.Devices
                     }
                     // Ports missing from the latest listing stay in Ports; known ports get
                     // onUpdate only when refresh returns true.
-                    if (port.refresh(name, portPowerStates[portNumber], Model)) { onUpdate?.Invoke(port); }
+                    if (port.UpdateStatus(name, portPowerStates[portNumber], Model)) { onUpdate?.Invoke(port); }
                 }
             }
             catch (Exception e) { onException?.Invoke(SOLNOTEC_String.TELNETREFRESHFAILED, e); }
@@ -287,14 +287,14 @@ namespace SOLNOTEC.Devices
             // The new state is shown at once; if the command fails, the old state is restored and
             // a forced refresh reads the real state.
             bool oldState = port.isOn;
-            port.refresh(state);
+            port.setOpenClose(state);
             onUpdate?.Invoke(port);
             if (sendCommand(
                 port.Number,
                 $"{SOLNOTEC_String.TELNETSETPOE} {(state ? SOLNOTEC_String.ENABLE : SOLNOTEC_String.DISABLE)}")
             ) { return; }
             // Fail; revert.
-            port.refresh(oldState);
+            port.setOpenClose(oldState);
             onUpdate?.Invoke(port);
             refresh(true);
         }
@@ -311,7 +311,7 @@ namespace SOLNOTEC.Devices
             ){
                 // The name is updated only after the device accepts it, keeping the current power
                 // state.
-                port.refresh(name, port.isOn, Model);
+                port.UpdateStatus(name, port.isOn, Model);
                 onUpdate?.Invoke(port);
             }
         }

@@ -155,7 +155,7 @@ namespace SOLNOTEC.Devices
             // Cancelling first stops a pending cycle timer from later reversing this explicit
             // command.
             setStop();
-            Switch.Connection_Port(this, true);
+            Switch.togglePort(this, true);
         }
 
         /// <summary>
@@ -166,13 +166,13 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($"Port[{Number}].off()");
 
             setStop();
-            Switch.Connection_Port(this, false);
+            Switch.togglePort(this, false);
         }
 
         /// <summary>
         /// toggle switch state. used for non-feedback sinks
         /// </summary>
-        public void setToggle()
+        public override void setToggle()
         {
             onConsole?.Invoke($"Port[{Number}].toggle()");
 
@@ -189,7 +189,7 @@ namespace SOLNOTEC.Devices
         /// </summary>
         /// <param name="seconds"></param>
 
-        public void setCycle(int seconds)
+        public override void setCycle(int seconds)
         {
             onConsole?.Invoke($"Port[{Number}].cycle({seconds})");
 
@@ -198,7 +198,7 @@ namespace SOLNOTEC.Devices
             setCycling(true);
             // A cycle always starts by switching the port off and ends by switching it on,
             // whatever its current state.
-            Switch.Connection_Port(this, false);
+            Switch.togglePort(this, false);
 
             // Durations below 1 second, including 0 and negatives, become 1 second.
             _cycleTimer = new SOLNOTECTimer(CBcycle, seconds < 1 ? 1.0 : seconds, false, false);
@@ -209,11 +209,11 @@ namespace SOLNOTEC.Devices
         /// </summary>
         /// <param name="name"></param>
 
-        public void setName(string name)
+        public override void setName(string name)
         {
             onConsole?.Invoke($"Port[{Number}].setName({name})");
 
-            Switch.Connection_Port(this, name);
+            Switch.renamePort(this, name);
         }
 
         #region Cycling Support
@@ -227,7 +227,7 @@ namespace SOLNOTEC.Devices
             // setStop clears isCycling before the on command, so the next status update is applied
             // again.
             setStop();
-            Switch.Connection_Port(this, true);
+            Switch.togglePort(this, true);
         }
 
         /// <summary>

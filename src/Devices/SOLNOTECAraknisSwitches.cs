@@ -1,4 +1,5 @@
 using SOLNOTEC.BaseClass;
+using SOLNOTEC.Networking;
 using SOLNOTEC.Support;
 using System;
 using System.Collections.Generic;
@@ -57,7 +58,7 @@ namespace SOLNOTEC.Devices
 
 		public override void Dispose()
 		{
-			SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025374602u));
+			onConsole?.Invoke(TypeExtender.ll(2025374602u));
 			lock (listLock)
 			{
 				foreach (AraknisSwitch @switch in Switches)
@@ -69,7 +70,7 @@ namespace SOLNOTEC.Devices
 
 		public bool Link(string username, string password, IEnumerable<string> addresses = null)
 		{
-			SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025374325u) + username);
+			onConsole?.Invoke(TypeExtender.ll(2025374325u) + username);
 			try
 			{
 				this.username = username?.Trim() ?? string.Empty;
@@ -80,10 +81,10 @@ namespace SOLNOTEC.Devices
 				sddpAddresses.Clear();
 				if (this.username == string.Empty || this.password == string.Empty)
 				{
-					SOLNOTECBaseActions.onInvalidLogin?.Invoke();
+					onInvalidLogin?.Invoke();
 					return true;
 				}
-				SOLNOTECBaseActions.onBegin?.Invoke();
+				onBegin?.Invoke();
 				IEnumerable<string> enumerable = addresses ?? Enumerable.Empty<string>();
 				List<string> list = (from x in enumerable
 									 select x?.Trim() ?? string.Empty into x
@@ -113,21 +114,21 @@ namespace SOLNOTEC.Devices
 				}
 				if (count == 0)
 				{
-					SOLNOTECBaseActions.onError?.Invoke(TypeExtender.ll(2025374289u));
+					onError?.Invoke(TypeExtender.ll(2025374289u));
 				}
-				SOLNOTECBaseActions.onEnd?.Invoke();
+				onEnd?.Invoke();
 				return !flag && (gotInvalidIP || gotNoSwitches || count > 0);
 			}
 			catch (Exception e)
 			{
-				SOLNOTECBaseActions.onException?.Invoke(TypeExtender.ll(2025374263u), e);
+				onException?.Invoke(TypeExtender.ll(2025374263u), e);
 			}
 			return false;
 		}
 
 		public bool? checkLogin(string username, string password, IEnumerable<string> addresses = null)
 		{
-			SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025374231u) + username);
+			onConsole?.Invoke(TypeExtender.ll(2025374231u) + username);
 			try
 			{
 				string text = (addresses ?? Enumerable.Empty<string>()).Select((string x) => x?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
@@ -145,8 +146,8 @@ namespace SOLNOTEC.Devices
 				}
 				SOLNOTECAraknis solnoTecAraknis = new SOLNOTECAraknis
 				{
-					onConsole = SOLNOTECBaseActions.onConsole,
-					onException = SOLNOTECBaseActions.onException,
+					onConsole = onConsole,
+					onException = onException,
 					TelnetPort = TelnetPort
 				};
 				if (text == null)
@@ -157,7 +158,7 @@ namespace SOLNOTEC.Devices
 			}
 			catch (Exception e)
 			{
-				SOLNOTECBaseActions.onException?.Invoke(TypeExtender.ll(2025374457u), e);
+				onException?.Invoke(TypeExtender.ll(2025374457u), e);
 			}
 			return null;
 		}
@@ -165,7 +166,7 @@ namespace SOLNOTEC.Devices
 		private SwitchOutcome TryLinkSwitch(string address, bool isListed)
 		{
 			string hostName = address;
-			SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025374375u) + hostName + (isListed ? TypeExtender.ll(2025374339u) : string.Empty));
+			onConsole?.Invoke(TypeExtender.ll(2025374375u) + hostName + (isListed ? TypeExtender.ll(2025374339u) : string.Empty));
 			AraknisSwitch araknisSwitch;
 			lock (listLock)
 			{
@@ -178,9 +179,9 @@ namespace SOLNOTEC.Devices
 			}
 			SOLNOTECAraknis switchDevice = new SOLNOTECAraknis
 			{
-				onConsole = SOLNOTECBaseActions.onConsole,
-				onException = SOLNOTECBaseActions.onException,
-				onError = SOLNOTECBaseActions.onError,
+				onConsole = onConsole,
+				onException = onException,
+				onError = onError,
 				TelnetPort = TelnetPort
 			};
 			bool status = false;
@@ -193,7 +194,7 @@ namespace SOLNOTEC.Devices
 			{
 				if (!gotInvalidLogin)
 				{
-					SOLNOTECBaseActions.onInvalidLogin?.Invoke();
+					onInvalidLogin?.Invoke();
 				}
 				gotInvalidLogin = true;
 				if (isListed)
@@ -215,35 +216,35 @@ namespace SOLNOTEC.Devices
 			AraknisSwitch araknisSwitch2 = new AraknisSwitch(switchDevice);
 			switchDevice.onUpdate = delegate(SOLNOTECBaseDevice x)
 			{
-				SOLNOTECBaseActions.onUpdate?.Invoke(x);
+				onUpdate?.Invoke(x);
 			};
 			switchDevice.onInvalidLogin = delegate
 			{
-				SOLNOTECBaseActions.onInvalidLogin?.Invoke();
+				onInvalidLogin?.Invoke();
 			};
 			switchDevice.onInvalidIP = delegate
 			{
-				SOLNOTECBaseActions.onInvalidIP?.Invoke();
+				onInvalidIP?.Invoke();
 			};
 			lock (listLock)
 			{
 				Switches.Add(araknisSwitch2);
 			}
-			SOLNOTECBaseActions.onAdd?.Invoke(araknisSwitch2);
+			onAdd?.Invoke(araknisSwitch2);
 			return SwitchOutcome.Active;
 		}
 
 		private List<string> ssdp()
 		{
-			SOLNOTECBaseActions.onConsole?.Invoke(string.Format(TypeExtender.ll(2025374354u), ssdpSeconds));
+			onConsole?.Invoke(string.Format(TypeExtender.ll(2025374354u), ssdpSeconds));
 			List<string> list = new List<string>();
 			try
 			{
 				List<SOLNOTECSsdpDevice> devices;
 				using (SOLNOTECSsdp solnoTecSsdp = new SOLNOTECSsdp
 				{
-					onConsole = SOLNOTECBaseActions.onConsole,
-					onException = SOLNOTECBaseActions.onException
+					onConsole = onConsole,
+					onException = onException
 				})
 				{
 					devices = solnoTecSsdp.Search(TypeExtender.ll(2025381247u), ssdpSeconds, null);
@@ -283,9 +284,9 @@ namespace SOLNOTEC.Devices
 			}
 			catch (Exception e)
 			{
-				SOLNOTECBaseActions.onException?.Invoke(TypeExtender.ll(2025381154u), e);
+				onException?.Invoke(TypeExtender.ll(2025381154u), e);
 			}
-			SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025381122u) + string.Join(TypeExtender.ll(2025381353u), list));
+			onConsole?.Invoke(TypeExtender.ll(2025381122u) + string.Join(TypeExtender.ll(2025381353u), list));
 			return list;
 		}
 
@@ -309,7 +310,7 @@ namespace SOLNOTEC.Devices
 
 		private string fetchDescription(string location)
 		{
-			SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025381325u) + location);
+			onConsole?.Invoke(TypeExtender.ll(2025381325u) + location);
 			try
 			{
 				if (!Uri.TryCreate(location, UriKind.Absolute, out Uri uri))
@@ -318,8 +319,8 @@ namespace SOLNOTEC.Devices
 				}
 				using (SOLNOTECHttp solnoTecHttp = new SOLNOTECHttp(false, true)
 				{
-					onConsole = SOLNOTECBaseActions.onConsole,
-					onException = SOLNOTECBaseActions.onException
+					onConsole = onConsole,
+					onException = onException
 				})
 				{
 					solnoTecHttp.Link(uri.Scheme + TypeExtender.ll(2025381290u) + uri.Authority, descriptionSeconds, TypeExtender.ll(2025381308u));
@@ -327,27 +328,27 @@ namespace SOLNOTEC.Devices
 					string value = Regex.Match(text, TypeExtender.ll(2025381251u), RegexOptions.IgnoreCase).Groups[1].Value;
 					string value2 = Regex.Match(text, TypeExtender.ll(2025380960u), RegexOptions.IgnoreCase).Groups[1].Value;
 					string value3 = Regex.Match(text, TypeExtender.ll(2025380986u), RegexOptions.IgnoreCase).Groups[1].Value;
-					SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025381325u) + uri.Host + TypeExtender.ll(2025380957u) + (solnoTecHttp.Answered ? string.Format(TypeExtender.ll(2025380902u), solnoTecHttp.Status, value, value2, value3) : solnoTecHttp.NoAnswerReason));
+					onConsole?.Invoke(TypeExtender.ll(2025381325u) + uri.Host + TypeExtender.ll(2025380957u) + (solnoTecHttp.Answered ? string.Format(TypeExtender.ll(2025380902u), solnoTecHttp.Status, value, value2, value3) : solnoTecHttp.NoAnswerReason));
 					return text;
 				}
 			}
 			catch (Exception e)
 			{
-				SOLNOTECBaseActions.onException?.Invoke(TypeExtender.ll(2025381325u) + location, e);
+				onException?.Invoke(TypeExtender.ll(2025381325u) + location, e);
 			}
 			return string.Empty;
 		}
 
 		private List<string> sddp()
 		{
-			SOLNOTECBaseActions.onConsole?.Invoke(string.Format(TypeExtender.ll(2025380922u), sddpSeconds));
+			onConsole?.Invoke(string.Format(TypeExtender.ll(2025380922u), sddpSeconds));
 			List<string> list = new List<string>();
 			try
 			{
 				SOLNOTECSddp solnoTecSddp = new SOLNOTECSddp
 				{
-					onConsole = SOLNOTECBaseActions.onConsole,
-					onException = SOLNOTECBaseActions.onException
+					onConsole = onConsole,
+					onException = onException
 				};
 				try
 				{
@@ -370,9 +371,9 @@ namespace SOLNOTEC.Devices
 			}
 			catch (Exception e)
 			{
-				SOLNOTECBaseActions.onException?.Invoke(TypeExtender.ll(2025381095u), e);
+				onException?.Invoke(TypeExtender.ll(2025381095u), e);
 			}
-			SOLNOTECBaseActions.onConsole?.Invoke(TypeExtender.ll(2025381063u) + string.Join(TypeExtender.ll(2025381353u), list));
+			onConsole?.Invoke(TypeExtender.ll(2025381063u) + string.Join(TypeExtender.ll(2025381353u), list));
 			return list;
 		}
 	}
