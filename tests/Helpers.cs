@@ -1,0 +1,30 @@
+using AraknisSwitch;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests;
+
+/// <summary>Starts stand-in switches on loopback addresses, Telnet port 23, and stops them.</summary>
+public sealed class Lab : IDisposable
+{
+    private readonly List<StandInSwitch> started = [];
+
+    public StandInSwitch Start(string address, Action<SwitchOptions> configure = null)
+    {
+        var options = new SwitchOptions { Address = address, Ports = 4, Names = ["Camera", "", "Door", "Access Point Conference Room"] };
+        configure?.Invoke(options);
+        var device = new StandInSwitch(options) { Log = _ => { } };
+        device.Start();
+        started.Add(device);
+        return device;
+    }
+
+    public void Dispose() => started.ForEach(x => x.Dispose());
+
+    public static bool Until(Func<bool> condition, double seconds = 5)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition()) { if (DateTime.UtcNow > end) { return false; } Thread.Sleep(50); }
+        return true;
+    }
+}
