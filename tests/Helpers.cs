@@ -1,4 +1,6 @@
+using System.Reflection;
 using AraknisSwitch;
+using SOLNOTEC.Devices;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -20,6 +22,10 @@ public sealed class Lab : IDisposable
     }
 
     public void Dispose() => started.ForEach(x => x.Dispose());
+
+    /// <summary>Makes the last refresh request long past, as if the 20 seconds had gone by.</summary>
+    public static void Rewind(SOLNOTECAraknis araknis) =>
+        typeof(SOLNOTECAraknis).GetField("lastRefreshRequest", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(araknis, DateTime.MinValue);
 
     public static bool Until(Func<bool> condition, double seconds = 5)
     {

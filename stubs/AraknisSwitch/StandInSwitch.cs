@@ -104,7 +104,7 @@ public class StandInSwitch : IDisposable
 
     internal string Prompt(string mode) => $"{(Unsaved ? "*" : "")}{Options.Model}{mode}";
 
-    private static void Run(Action action) => new Thread(() => { try { action(); } catch (Exception e) when (e is SocketException or IOException or ObjectDisposedException) { } }) { IsBackground = true }.Start();
+    private static void Run(Action action) => new Thread(() => { try { action(); } catch (Exception e) when (e is SocketException or IOException or ObjectDisposedException or InvalidOperationException) { } }) { IsBackground = true }.Start();
 
     /// <summary>Answers each datagram to the address with what answer gives, if anything.</summary>
     private void Answer(IPEndPoint at, Func<string, Dictionary<string, string>, string> answer)
