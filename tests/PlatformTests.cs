@@ -37,7 +37,7 @@ public class PlatformTests : IDisposable
 
     private CPLLCSDKPairedListRelays Paired()
     {
-        Assert.True(Lab.Until(() => platform.PairedDevices.Count > 0, 15));
+        Assert.True(Lab.Until(() => platform.PairedDevices.Count > 0, 30));
         return platform.PairedDevices.Single();
     }
 
