@@ -28,7 +28,7 @@ public class FrameworkTests
             Assert.True(Lab.Until(() => debug.isOn));
             debug.Log("while on");
             File.Delete(flag);
-            Assert.True(Lab.Until(() => !debug.isOn));
+            Assert.True(Lab.Until(() => !debug.isOn && changes.Count == 2));
             using var also = new SOLNOTECDebugSwitch(typeof(SOLNOTECDebugSwitch).Assembly, "Module", false) { alsoOn = () => true };
             also.Start();
             Assert.True(also.isOn);

@@ -87,8 +87,7 @@ public class PlatformTests : IDisposable
         Assert.Equal("Lobby", paired.Names[1]);
         paired.cycle(0, 1);
         Assert.False(device.Ports[0].Power || paired.States[0]);
-        Assert.True(Lab.Until(() => paired.States[0]));
-        Assert.True(device.Ports[0].Power);
+        Assert.True(Lab.Until(() => paired.States[0] && device.Ports[0].Power));
         paired.on(3);
         Assert.True(device.Ports[3].Power);
     }
