@@ -50,7 +50,6 @@ namespace SOLNOTEC.SDK.Platform
         {
             if (slot < 0 || slot >= relays.Length) { return; }
             relays[slot] = relay;
-            update();
         }
 
         public bool holds(SOLNOTECBaseDevice device) => device == Device || Array.IndexOf(relays, device) >= 0;

@@ -86,12 +86,12 @@ namespace SOLNOTEC.SDK.Platform
 
         public void toConsole(string message) => CrestronConsole.PrintLine($"{name}: {message}");
 
-        public void onException(string message, Exception e) => CrestronConsole.PrintLine($"{name}: {message} {e.GetType().Name}: {e.Message}");
+        public void onException(string message, Exception e) => toConsole($"{message} {e.GetType().Name}: {e.Message}");
 
         /// <summary>Shows the error and keeps it for the step being applied.</summary>
         public void onError(string message)
         {
-            CrestronConsole.PrintLine($"{name}: {message}");
+            toConsole(message);
             lock (errors) { errors[string.Empty] = message; }
         }
 
