@@ -35,6 +35,26 @@ public class AraknisTests : IDisposable
     }
 
     [Fact]
+    public void Link_to_another_switch_replaces_the_ports_and_the_same_one_keeps_them()
+    {
+        lab.Start("127.0.0.23");
+        var other = lab.Start("127.0.0.24", o => { o.Ports = 2; o.Names = ["Gate", "Bell"]; });
+        other.Ports[0].Power = false;
+        var araknis = Linked("127.0.0.23");
+        AraknisPort first = araknis.Ports[0];
+        araknis.Link("127.0.0.23", "araknis", "araknis");
+        Assert.Same(first, araknis.Ports[0]);
+        first.setCycle(1);
+        araknis.Link("127.0.0.24", "araknis", "araknis");
+        Assert.Equal(["Gate", "Bell"], araknis.Ports.Select(x => x.Name));
+        Assert.Equal([false, true], araknis.Ports.Select(x => x.isOn));
+        Assert.False(Lab.Until(() => other.Ports[0].Power, 4));
+        araknis.Link("127.0.0.25", "araknis", "araknis");
+        Assert.False(araknis.isLinked);
+        Assert.Empty(araknis.Ports);
+    }
+
+    [Fact]
     public void Link_reports_a_bad_address_or_login()
     {
         lab.Start("127.0.0.12");

@@ -54,7 +54,8 @@ namespace SOLNOTEC.Devices
         }
 
         /// <summary>
-        /// Initiate control of the device, and remove any previous ports.
+        /// Initiate control of the device, and remove the ports of a device linked before at another
+        /// address.
         /// </summary>
         /// <param name="ip">IP address or hostname of the device.</param>
         /// <param name="username">Login username.</param>
@@ -62,6 +63,13 @@ namespace SOLNOTEC.Devices
         public void Link(string ip, string username, string password)
         {
             onConsole?.Invoke($"{nameof(Link)} {ip} {username}");
+            // Linking the same address again keeps the port objects that callers hold.
+            if ((ip?.Trim() ?? string.Empty) != Address)
+            {
+                foreach (AraknisPort port in Ports) { port.setStop(); }
+                assemblyPorts(new List<AraknisPort>());
+                isLinked = false;
+            }
             Address = ip?.Trim() ?? string.Empty;
             this.username = username?.Trim() ?? string.Empty;
             this.password = password ?? string.Empty;
