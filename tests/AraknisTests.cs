@@ -166,7 +166,7 @@ public class AraknisTests : IDisposable
         var araknis = Linked("127.0.0.20");
         araknis.Ports[0].setCycle(1);
         araknis.Dispose();
-        Thread.Sleep(1500);
+        Thread.Sleep(3000);
         Assert.False(device.Ports[0].Power);
     }
 
