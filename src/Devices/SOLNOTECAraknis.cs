@@ -223,7 +223,7 @@ namespace SOLNOTEC.Devices
                         continue;
                     }
                     // Ports missing from the latest listing stay in Ports; known ports get
-                    // onUpdate only when refresh returns true.
+                    // onUpdate only when UpdateStatus returns true.
                     if (port.UpdateStatus(name, portPowerStates[portNumber], Model)) { onUpdate?.Invoke(port); }
                 }
             }
