@@ -24,7 +24,7 @@ namespace SOLNOTEC.Devices
 
 		private bool gotNoSwitches;
 
-		private HashSet<string> sddpAddresses = new HashSet<string>();
+		private HashSet<string> strictAddresses = new HashSet<string>();
 
 		public List<AraknisSwitch> Switches => switches;
 
@@ -61,9 +61,9 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke(TypeExtender.ll(2025374602u));
 			lock (listLock)
 			{
-				foreach (AraknisSwitch @switch in Switches)
+				foreach (AraknisSwitch araknisSwitch in Switches)
 				{
-					@switch.Switch.Dispose();
+					araknisSwitch.Switch.Dispose();
 				}
 			}
 		}
@@ -78,33 +78,32 @@ namespace SOLNOTEC.Devices
 				gotInvalidLogin = false;
 				gotInvalidIP = false;
 				gotNoSwitches = false;
-				sddpAddresses.Clear();
+				strictAddresses.Clear();
 				if (this.username == string.Empty || this.password == string.Empty)
 				{
 					onInvalidLogin?.Invoke();
 					return true;
 				}
 				onBegin?.Invoke();
-				IEnumerable<string> enumerable = addresses ?? Enumerable.Empty<string>();
-				List<string> list = (from x in enumerable
-									 select x?.Trim() ?? string.Empty into x
-									 where x != string.Empty
-									 select x).Distinct().ToList();
-				List<string> list2 = new List<string>();
+				List<string> listed = (from x in addresses ?? Enumerable.Empty<string>()
+									   select x?.Trim() ?? string.Empty into x
+									   where x != string.Empty
+									   select x).Distinct().ToList();
+				List<string> discovered = new List<string>();
 				if (useSsdp)
 				{
-					list2.AddRange(ssdp());
+					discovered.AddRange(ssdp());
 				}
 				if (useSddp)
 				{
-					list2.AddRange(sddp());
+					discovered.AddRange(sddp());
 				}
-				bool flag = false;
-				foreach (string item in list.Concat(list2).Distinct())
+				bool listedWithoutSwitch = false;
+				foreach (string address in listed.Concat(discovered).Distinct())
 				{
-					if (TryLinkSwitch(item, list.Contains(item)) == SwitchOutcome.NoSwitch && list.Contains(item))
+					if (TryLinkSwitch(address, listed.Contains(address)) == SwitchOutcome.NoSwitch && listed.Contains(address))
 					{
-						flag = true;
+						listedWithoutSwitch = true;
 					}
 				}
 				int count;
@@ -117,7 +116,7 @@ namespace SOLNOTEC.Devices
 					onError?.Invoke(TypeExtender.ll(2025374289u));
 				}
 				onEnd?.Invoke();
-				return !flag && (gotInvalidIP || gotNoSwitches || count > 0);
+				return !listedWithoutSwitch && (gotInvalidIP || gotNoSwitches || count > 0);
 			}
 			catch (Exception e)
 			{
@@ -131,30 +130,30 @@ namespace SOLNOTEC.Devices
 			onConsole?.Invoke(TypeExtender.ll(2025374231u) + username);
 			try
 			{
-				string text = (addresses ?? Enumerable.Empty<string>()).Select((string x) => x?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
-				if (text == null)
+				string address = (addresses ?? Enumerable.Empty<string>()).Select((string x) => x?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
+				if (address == null)
 				{
 					lock (listLock)
 					{
-						text = (from x in Switches
-								select x.Switch.Address?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
+						address = (from x in Switches
+								   select x.Switch.Address?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
 					}
 				}
-				if (text == null && !string.IsNullOrWhiteSpace(username) && !string.IsNullOrEmpty(password))
+				if (address == null && !string.IsNullOrWhiteSpace(username) && !string.IsNullOrEmpty(password))
 				{
 					return null;
 				}
-				SOLNOTECAraknis solnoTecAraknis = new SOLNOTECAraknis
+				SOLNOTECAraknis checker = new SOLNOTECAraknis
 				{
 					onConsole = onConsole,
 					onException = onException,
 					TelnetPort = TelnetPort
 				};
-				if (text == null)
+				if (address == null)
 				{
 					return false;
 				}
-				return solnoTecAraknis.checkLogin(text, username, password);
+				return checker.checkLogin(address, username, password);
 			}
 			catch (Exception e)
 			{
@@ -165,16 +164,15 @@ namespace SOLNOTEC.Devices
 
 		private SwitchOutcome TryLinkSwitch(string address, bool isListed)
 		{
-			string hostName = address;
-			onConsole?.Invoke(TypeExtender.ll(2025374375u) + hostName + (isListed ? TypeExtender.ll(2025374339u) : string.Empty));
-			AraknisSwitch araknisSwitch;
+			onConsole?.Invoke(TypeExtender.ll(2025374375u) + address + (isListed ? TypeExtender.ll(2025374339u) : string.Empty));
+			AraknisSwitch linked;
 			lock (listLock)
 			{
-				araknisSwitch = Switches.FirstOrDefault((AraknisSwitch x) => x.Switch.Address != null && hostName != null && x.Switch.Address == hostName);
+				linked = Switches.FirstOrDefault((AraknisSwitch x) => x.Switch.Address != null && address != null && x.Switch.Address == address);
 			}
-			if (araknisSwitch != null)
+			if (linked != null)
 			{
-				araknisSwitch.Switch.Link(hostName, username, password);
+				linked.Switch.Link(address, username, password);
 				return SwitchOutcome.Active;
 			}
 			SOLNOTECAraknis switchDevice = new SOLNOTECAraknis
@@ -184,13 +182,13 @@ namespace SOLNOTEC.Devices
 				onError = onError,
 				TelnetPort = TelnetPort
 			};
-			bool status = false;
+			bool loginRejected = false;
 			switchDevice.onInvalidLogin = delegate
 			{
-				status = true;
+				loginRejected = true;
 			};
-			switchDevice.Link(hostName, username, password);
-			if (status)
+			switchDevice.Link(address, username, password);
+			if (loginRejected)
 			{
 				if (!gotInvalidLogin)
 				{
@@ -201,7 +199,7 @@ namespace SOLNOTEC.Devices
 				{
 					gotNoSwitches = true;
 				}
-				else if (sddpAddresses.Contains(hostName))
+				else if (strictAddresses.Contains(address))
 				{
 					gotInvalidIP = true;
 				}
@@ -213,7 +211,7 @@ namespace SOLNOTEC.Devices
 				switchDevice.Dispose();
 				return SwitchOutcome.NoSwitch;
 			}
-			AraknisSwitch araknisSwitch2 = new AraknisSwitch(switchDevice);
+			AraknisSwitch araknisSwitch = new AraknisSwitch(switchDevice);
 			switchDevice.onUpdate = delegate(SOLNOTECBaseDevice x)
 			{
 				onUpdate?.Invoke(x);
@@ -228,55 +226,51 @@ namespace SOLNOTEC.Devices
 			};
 			lock (listLock)
 			{
-				Switches.Add(araknisSwitch2);
+				Switches.Add(araknisSwitch);
 			}
-			onAdd?.Invoke(araknisSwitch2);
+			onAdd?.Invoke(araknisSwitch);
 			return SwitchOutcome.Active;
 		}
 
 		private List<string> ssdp()
 		{
 			onConsole?.Invoke(string.Format(TypeExtender.ll(2025374354u), ssdpSeconds));
-			List<string> list = new List<string>();
+			List<string> found = new List<string>();
 			try
 			{
 				List<SOLNOTECSsdpDevice> devices;
-				using (SOLNOTECSsdp solnoTecSsdp = new SOLNOTECSsdp
+				using (SOLNOTECSsdp search = new SOLNOTECSsdp
 				{
 					onConsole = onConsole,
 					onException = onException
 				})
 				{
-					devices = solnoTecSsdp.Search(TypeExtender.ll(2025381247u), ssdpSeconds, null);
+					devices = search.Search(TypeExtender.ll(2025381247u), ssdpSeconds, null);
 				}
-				foreach (IGrouping<string, SOLNOTECSsdpDevice> item in from x in devices
-																	group x by x.inventory into z
-																	select z)
+				foreach (IGrouping<string, SOLNOTECSsdpDevice> responder in devices.GroupBy((SOLNOTECSsdpDevice x) => x.inventory))
 				{
-					string text = (from x in item
-								   select x.Location into y
-								   select y?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
-					if (item.Any((SOLNOTECSsdpDevice x) => looksLikeSwitch(x.Server)))
+					string location = responder.Select((SOLNOTECSsdpDevice x) => x.Location?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
+					if (responder.Any((SOLNOTECSsdpDevice x) => looksLikeSwitch(x.Server)))
 					{
-						list.Add(item.Key);
-						if (item.Any((SOLNOTECSsdpDevice x) => isStrictSwitch(x.Server)) || (text != null && isStrictSwitch(fetchDescription(text))))
+						found.Add(responder.Key);
+						if (responder.Any((SOLNOTECSsdpDevice x) => isStrictSwitch(x.Server)) || (location != null && isStrictSwitch(fetchDescription(location))))
 						{
-							sddpAddresses.Add(item.Key);
+							strictAddresses.Add(responder.Key);
 						}
 					}
 					else
 					{
-						if (text == null)
+						if (location == null)
 						{
 							continue;
 						}
-						string text2 = fetchDescription(text);
-						if (looksLikeSwitch(text2) && text2.IndexOf(TypeExtender.ll(2025381198u), StringComparison.OrdinalIgnoreCase) < 0)
+						string description = fetchDescription(location);
+						if (looksLikeSwitch(description) && description.IndexOf(TypeExtender.ll(2025381198u), StringComparison.OrdinalIgnoreCase) < 0)
 						{
-							list.Add(item.Key);
-							if (isStrictSwitch(text2))
+							found.Add(responder.Key);
+							if (isStrictSwitch(description))
 							{
-								sddpAddresses.Add(item.Key);
+								strictAddresses.Add(responder.Key);
 							}
 						}
 					}
@@ -286,8 +280,8 @@ namespace SOLNOTEC.Devices
 			{
 				onException?.Invoke(TypeExtender.ll(2025381154u), e);
 			}
-			onConsole?.Invoke(TypeExtender.ll(2025381122u) + string.Join(TypeExtender.ll(2025381353u), list));
-			return list;
+			onConsole?.Invoke(TypeExtender.ll(2025381122u) + string.Join(TypeExtender.ll(2025381353u), found));
+			return found;
 		}
 
 		private static bool looksLikeSwitch(string desc)
@@ -317,19 +311,19 @@ namespace SOLNOTEC.Devices
 				{
 					return string.Empty;
 				}
-				using (SOLNOTECHttp solnoTecHttp = new SOLNOTECHttp(false, true)
+				using (SOLNOTECHttp http = new SOLNOTECHttp(false, true)
 				{
 					onConsole = onConsole,
 					onException = onException
 				})
 				{
-					solnoTecHttp.Link(uri.Scheme + TypeExtender.ll(2025381290u) + uri.Authority, descriptionSeconds, TypeExtender.ll(2025381308u));
-					string text = solnoTecHttp.getString(uri.PathAndQuery, 1) ?? string.Empty;
-					string value = Regex.Match(text, TypeExtender.ll(2025381251u), RegexOptions.IgnoreCase).Groups[1].Value;
-					string value2 = Regex.Match(text, TypeExtender.ll(2025380960u), RegexOptions.IgnoreCase).Groups[1].Value;
-					string value3 = Regex.Match(text, TypeExtender.ll(2025380986u), RegexOptions.IgnoreCase).Groups[1].Value;
-					onConsole?.Invoke(TypeExtender.ll(2025381325u) + uri.Host + TypeExtender.ll(2025380957u) + (solnoTecHttp.Answered ? string.Format(TypeExtender.ll(2025380902u), solnoTecHttp.Status, value, value2, value3) : solnoTecHttp.NoAnswerReason));
-					return text;
+					http.Link(uri.Scheme + TypeExtender.ll(2025381290u) + uri.Authority, descriptionSeconds, TypeExtender.ll(2025381308u));
+					string description = http.getString(uri.PathAndQuery, 1) ?? string.Empty;
+					string value = Regex.Match(description, TypeExtender.ll(2025381251u), RegexOptions.IgnoreCase).Groups[1].Value;
+					string value2 = Regex.Match(description, TypeExtender.ll(2025380960u), RegexOptions.IgnoreCase).Groups[1].Value;
+					string value3 = Regex.Match(description, TypeExtender.ll(2025380986u), RegexOptions.IgnoreCase).Groups[1].Value;
+					onConsole?.Invoke(TypeExtender.ll(2025381325u) + uri.Host + TypeExtender.ll(2025380957u) + (http.Answered ? string.Format(TypeExtender.ll(2025380902u), http.Status, value, value2, value3) : http.NoAnswerReason));
+					return description;
 				}
 			}
 			catch (Exception e)
@@ -342,30 +336,22 @@ namespace SOLNOTEC.Devices
 		private List<string> sddp()
 		{
 			onConsole?.Invoke(string.Format(TypeExtender.ll(2025380922u), sddpSeconds));
-			List<string> list = new List<string>();
+			List<string> found = new List<string>();
 			try
 			{
-				SOLNOTECSddp solnoTecSddp = new SOLNOTECSddp
+				using (SOLNOTECSddp search = new SOLNOTECSddp
 				{
 					onConsole = onConsole,
 					onException = onException
-				};
-				try
+				})
 				{
-					foreach (SOLNOTECSddpDevice item in solnoTecSddp.Search(TypeExtender.ll(2025376475u), sddpSeconds))
+					foreach (SOLNOTECSddpDevice device in search.Search(TypeExtender.ll(2025376475u), sddpSeconds))
 					{
-						list.Add(item.Address);
-						if (isStrictSwitch(item.Model) || isStrictSwitch(item.Type))
+						found.Add(device.Address);
+						if (isStrictSwitch(device.Model) || isStrictSwitch(device.Type))
 						{
-							sddpAddresses.Add(item.Address);
+							strictAddresses.Add(device.Address);
 						}
-					}
-				}
-				finally
-				{
-					if (solnoTecSddp != null)
-					{
-						((IDisposable)solnoTecSddp).Dispose();
 					}
 				}
 			}
@@ -373,8 +359,8 @@ namespace SOLNOTEC.Devices
 			{
 				onException?.Invoke(TypeExtender.ll(2025381095u), e);
 			}
-			onConsole?.Invoke(TypeExtender.ll(2025381063u) + string.Join(TypeExtender.ll(2025381353u), list));
-			return list;
+			onConsole?.Invoke(TypeExtender.ll(2025381063u) + string.Join(TypeExtender.ll(2025381353u), found));
+			return found;
 		}
 	}
 }
