@@ -14,7 +14,7 @@ namespace SOLNOTEC.License
 
 		public Func<bool> alsoOn;
 
-		private bool status;
+		private bool _isOn;
 
 		private Assembly assembly;
 
@@ -40,11 +40,11 @@ namespace SOLNOTEC.License
 
 		public SOLNOTECLogger Logger => logger;
 
-		public bool isOn => status;
+		public bool isOn => _isOn;
 
 		private void setIsOn(bool b)
 		{
-			status = b;
+			_isOn = b;
 		}
 
 		public string driverVersion => _driverVersion;
@@ -78,25 +78,24 @@ namespace SOLNOTEC.License
 
 		public void Start()
 		{
-			string text = assembly.GetName().Name;
+			string name = assembly.GetName().Name;
 			setDriverVersion(SOLNOTECLicenseFiles.driverVersion(assembly));
 			if (driverVersion == string.Empty)
 			{
 				setDriverVersion("UNKNOWN");
 			}
-			onConsole?.Invoke("SOLNOTECDebugSwitch:Start " + text);
+			onConsole?.Invoke("SOLNOTECDebugSwitch:Start " + name);
 			if (atStart)
 			{
 				CrestronConsole.PrintLine(module + " (" + driverVersion + ") is in debug mode");
 			}
-			fileFlag = new SOLNOTECFileFlag("CRESTRON_LOGS", text);
+			fileFlag = new SOLNOTECFileFlag("CRESTRON_LOGS", name);
 			driverFlag = new SOLNOTECFileFlag("CRESTRON_LOGS", "__DRIVER__");
-			SOLNOTECFileFlag[] array = new SOLNOTECFileFlag[2] { fileFlag, driverFlag };
-			foreach (SOLNOTECFileFlag obj in array)
+			foreach (SOLNOTECFileFlag flag in new SOLNOTECFileFlag[] { fileFlag, driverFlag })
 			{
-				obj.onException = updateException;
-				obj.onChanged = replaceIsOn;
-				obj.Start();
+				flag.onException = updateException;
+				flag.onChanged = flagChanged;
+				flag.Start();
 			}
 			if (alsoOn == null)
 			{
@@ -104,7 +103,7 @@ namespace SOLNOTEC.License
 			}
 			polling = new SOLNOTECPolling();
 			polling.lowPriority = false;
-			polling.onException = replaceIsOn;
+			polling.onException = pollingException;
 			polling.onTimedout = pollingTimedout;
 			polling.Start(30);
 			pollingTimedout();
@@ -116,18 +115,18 @@ namespace SOLNOTEC.License
 			{
 				return;
 			}
-			bool flag = false;
+			bool on = false;
 			try
 			{
-				flag = alsoOn?.Invoke() ?? false;
+				on = alsoOn?.Invoke() ?? false;
 			}
 			catch (Exception e)
 			{
 				onException?.Invoke(TypeExtender.ll(2025381651u), e);
 			}
-			if (flag != syntheticOn)
+			if (on != syntheticOn)
 			{
-				syntheticOn = flag;
+				syntheticOn = on;
 				replaceIsOn();
 			}
 		}
@@ -144,22 +143,22 @@ namespace SOLNOTEC.License
 			{
 				return;
 			}
-			bool flag;
+			bool on;
 			lock (lockObject)
 			{
-				flag = (atStart || syntheticOn || (fileFlag?.isSet ?? false) || (driverFlag?.isSet ?? false));
-				if (flag == isOn)
+				on = atStart || syntheticOn || (fileFlag?.isSet ?? false) || (driverFlag?.isSet ?? false);
+				if (on == isOn)
 				{
 					return;
 				}
-				CrestronConsole.PrintLine(module + " (" + driverVersion + ") " + (flag ? "now in debug mode" : "no longer in debug mode"));
-				setIsOn(flag);
-				if (flag)
+				CrestronConsole.PrintLine(module + " (" + driverVersion + ") " + (on ? "now in debug mode" : "no longer in debug mode"));
+				setIsOn(on);
+				if (on)
 				{
 					startLogger();
 				}
 			}
-			this.onChanged?.Invoke(flag);
+			onChanged?.Invoke(on);
 		}
 
 		private void startLogger()
@@ -167,7 +166,7 @@ namespace SOLNOTEC.License
 			Logger.Start();
 			if (Logger.displayMessage == null)
 			{
-				Logger.displayMessage = replaceIsOn;
+				Logger.displayMessage = displayMessage;
 			}
 		}
 
@@ -176,17 +175,17 @@ namespace SOLNOTEC.License
 			onException?.Invoke(message, e);
 		}
 
-		private void replaceIsOn(bool b)
+		private void flagChanged(bool b)
 		{
 			replaceIsOn();
 		}
 
-		private void replaceIsOn(string message, Exception e)
+		private void pollingException(string message, Exception e)
 		{
 			onException?.Invoke(message, e);
 		}
 
-		private void replaceIsOn(string message)
+		private void displayMessage(string message)
 		{
 			CrestronConsole.PrintLine(module + " (" + message);
 		}
