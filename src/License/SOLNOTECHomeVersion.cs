@@ -57,9 +57,9 @@ namespace SOLNOTEC.License
 			try
 			{
 				string response = string.Empty;
-				bool flag = CrestronConsole.SendControlSystemCommand("version", ref response);
+				bool ok = CrestronConsole.SendControlSystemCommand("version", ref response);
 				Match match = FullVersion(response);
-				onConsole?.Invoke($"SOLNOTECHomeVersion:updateHomeVersion OK = {flag}, Success = {match.Success}");
+				onConsole?.Invoke($"SOLNOTECHomeVersion:updateHomeVersion OK = {ok}, Success = {match.Success}");
 				if (match.Success)
 				{
 					SOLNOTECHomeVersion.major = int.Parse(match.Groups[2].Value);
@@ -77,10 +77,9 @@ namespace SOLNOTEC.License
 		{
 			onConsole?.Invoke("SOLNOTECHomeVersion:FullVersion");
 			Match match = Match.Empty;
-			string[] array = new string[2] { "Firmware", "Software" };
-			foreach (string pattern in array)
+			foreach (string label in new string[] { "Firmware", "Software" })
 			{
-				match = Regex.Match(response ?? string.Empty, Regex.Escape(pattern) + ".*?((\\d+)\\.(\\d+)(?:\\.(\\d+))?(?:\\.(\\d+))?)");
+				match = Regex.Match(response ?? string.Empty, Regex.Escape(label) + ".*?((\\d+)\\.(\\d+)(?:\\.(\\d+))?(?:\\.(\\d+))?)");
 				if (match.Success)
 				{
 					break;
