@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using Crestron.SimplSharp;                          	// For Basic SIMPL# Classes
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Support;
 
@@ -56,24 +54,24 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// instantiate new port reference
         /// </summary>
-        /// <param name="s"></param>
-        /// <param name="p"></param>
-        /// <param name="n"></param>
-        /// <param name="o"></param>
-        internal AraknisPort(SOLNOTECAraknis s, int p, string n, bool o)
+        /// <param name="parent"></param>
+        /// <param name="number"></param>
+        /// <param name="name"></param>
+        /// <param name="on"></param>
+        internal AraknisPort(SOLNOTECAraknis parent, int number, string name, bool on)
         {
-            setSwitch(s);
+            setSwitch(parent);
 
-            Number = p;
+            Number = number;
             // The ID is built from the port number alone, so it is unique within one switch but
             // repeats across switches.
-            ID = $@"AraknisSwitchPort{p}";
-            Name = n;
+            ID = $@"AraknisSwitchPort{number}";
+            Name = name;
 
-            Address = s.Address;
+            Address = parent.Address;
 
             Manufacturer = "Araknis";
-            Model = s.Model;
+            Model = parent.Model;
 
             hasTransition = false;
             hasPolling = true;
@@ -83,35 +81,35 @@ namespace SOLNOTEC.Devices
             isInitialized = true;
 
             // Sets the initial local state without sending any command to the switch.
-            setOpenClose(o);
+            setOpenClose(on);
         }
 
         /// <summary>
         /// called internally from switch device to update information on each switch
         /// </summary>
-        /// <param name="n"></param>
-        /// <param name="o"></param>
-        /// <param name="m"></param>
+        /// <param name="name"></param>
+        /// <param name="on"></param>
+        /// <param name="model"></param>
         /// <returns></returns>
-        internal bool UpdateStatus(string n, bool o, string m)
+        internal bool UpdateStatus(string name, bool on, string model)
         {
-            onConsole?.Invoke($"Port[{Number}].UpdateStatus ({n}, {o})");
+            onConsole?.Invoke($"Port[{Number}].UpdateStatus ({name}, {on})");
 
             // The change result is computed before the old values are overwritten. The isOn
-            // comparison still counts during a cycle, even though o is then not applied.
-            bool result = Name != n ||
-                isOn != o ||
-                Model != m ||
+            // comparison still counts during a cycle, even though on is then not applied.
+            bool result = Name != name ||
+                isOn != on ||
+                Model != model ||
                 Address != Switch.Address;
 
-            Name = n;
-            Model = m;
+            Name = name;
+            Model = model;
             Address = Switch.Address;
 
             // During a cycle the switch may still report the pre-cycle state, and applying it
             // would undo the off phase locally.
             if (!isCycling)
-                setOpenClose(o);
+                setOpenClose(on);
 
             return result;
         }
@@ -268,24 +266,24 @@ namespace SOLNOTEC.Devices
         /// <summary>
         /// instantiate new Switch
         /// </summary>
-        /// <param name="s"></param>
-        internal AraknisSwitch(SOLNOTECAraknis s)
+        /// <param name="parent"></param>
+        internal AraknisSwitch(SOLNOTECAraknis parent)
         {
-            setSwitch(s);
+            setSwitch(parent);
 
             ID = @"Switch" + System.Text.RegularExpressions.Regex.Replace(
-                                        s.Address,
+                                        parent.Address,
                                         @"[\.-]{1}",
                                         @"_");
             // Falls back to the address when the model is null or empty.
-            Name = string.IsNullOrEmpty(s.Model)
-                ? @"Switch @ " + s.Address
-                : s.Model;
+            Name = string.IsNullOrEmpty(parent.Model)
+                ? @"Switch @ " + parent.Address
+                : parent.Model;
 
-            Address = s.Address;
+            Address = parent.Address;
 
             Manufacturer = "Araknis";
-            Model = s.Model;
+            Model = parent.Model;
 
             isInitialized = true;
         }
