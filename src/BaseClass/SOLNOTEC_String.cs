@@ -30,7 +30,7 @@ namespace SOLNOTEC.BaseClass
         public const string TELNETREFRESHEMPTY = "No PoE ports listed by";
         public const string TELNETREFRESHFAILED = "Refresh failed";
         public const string TELNETBADRESPONSE = "Command refused.";
-        public const string COMMNICATIONSFAILED = "Communications failed";
+        public const string COMMUNICATIONSFAILED = "Communications failed";
     }
 
     /// <summary>

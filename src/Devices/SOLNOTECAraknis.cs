@@ -27,7 +27,7 @@ namespace SOLNOTEC.Devices
         private string username = string.Empty;
         private string password = string.Empty;
         private string promptPrefix = string.Empty;
-        private string loginBanner = string.Empty;
+        private string loginFailure = string.Empty;
         private DateTime lastRefreshRequest = DateTime.MinValue;
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace SOLNOTEC.Devices
         /// Replace the list of ports.
         /// </summary>
         /// <param name="newPorts">New list of ports.</param>
-        private void assemblyPorts(List<AraknisPort> newPorts) => ports = newPorts;
+        private void replacePorts(List<AraknisPort> newPorts) => ports = newPorts;
 
         /// <summary>
         /// Turn the class into a single string containing useful information for debugging.
@@ -67,7 +67,7 @@ namespace SOLNOTEC.Devices
             if ((ip?.Trim() ?? string.Empty) != Address)
             {
                 foreach (AraknisPort port in Ports) { port.setStop(); }
-                assemblyPorts(new List<AraknisPort>());
+                replacePorts(new List<AraknisPort>());
                 isLinked = false;
             }
             Address = ip?.Trim() ?? string.Empty;
@@ -151,8 +151,8 @@ namespace SOLNOTEC.Devices
             {
                 checker.username = username.Trim();
                 checker.password = password;
-                // The flag makes login() return early, so this check raises no invalid IP or
-                // invalid login events and reports only through its return value.
+                // The flag makes reportLoginFailure() return early, so this check raises no invalid
+                // IP or invalid login events and reports only through its return value.
                 checker.hasReportedConnectionIssue = true;
                 bool connected;
                 lock (checker.telnetLock)
@@ -163,7 +163,7 @@ namespace SOLNOTEC.Devices
                 if (connected) { return true; }
                 // Only a rejected login gives false; a connection failure or an unreadable login
                 // exchange gives null, as does a blank address.
-                if (checker.loginBanner == SOLNOTEC_String.TELNETLOGINREJECTED) { return false; }
+                if (checker.loginFailure == SOLNOTEC_String.TELNETLOGINREJECTED) { return false; }
                 return null;
             }
             catch (Exception e)
@@ -337,8 +337,8 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($"{nameof(connect)} {Address} {TelnetPort}");
             // Any earlier session is dropped first, so only one session exists at a time.
             disconnect();
-            // The banner is cleared so a failure reason reflects this attempt only.
-            loginBanner = string.Empty;
+            // The failure is cleared so it reflects this attempt only.
+            loginFailure = string.Empty;
             telnet = new SOLNOTECTelnet
             {
                 onRead = onConsole,
@@ -347,15 +347,15 @@ namespace SOLNOTEC.Devices
             };
             if (!telnet.Connect(Address, TelnetPort, timeoutMs))
             {
-                loginBanner = SOLNOTEC_String.TELNETCONNECTIONFAILED;
+                loginFailure = SOLNOTEC_String.TELNETCONNECTIONFAILED;
                 disconnect();
-                login();
+                reportLoginFailure();
                 return false;
             }
             if (!sendCredentials())
             {
                 disconnect();
-                login();
+                reportLoginFailure();
                 return false;
             }
             send(SOLNOTEC_String.TELNETNOPAGING);
@@ -398,14 +398,14 @@ namespace SOLNOTEC.Devices
                         telnet.SendReceiveString(string.Empty);
                         continue;
                     }
-                    // A banner already set, for example by telnetReset, is kept; otherwise silence
+                    // A failure already set, for example by telnetReset, is kept; otherwise silence
                     // after the password counts as a rejected login.
-                    if (loginBanner == string.Empty) { loginBanner = passwordIsSent ? SOLNOTEC_String.TELNETLOGINREJECTED : SOLNOTEC_String.TELNETCONNECTIONFAILED; }
+                    if (loginFailure == string.Empty) { loginFailure = passwordIsSent ? SOLNOTEC_String.TELNETLOGINREJECTED : SOLNOTEC_String.TELNETCONNECTIONFAILED; }
                     return false;
                 }
                 if (trafficIn.Contains(SOLNOTEC_String.TELNETLOGININCORRECT) || trafficIn.Contains(SOLNOTEC_String.TELNETLOGINFAILED) || trafficIn.Contains(SOLNOTEC_String.TELNETLOGINDENIED))
                 {
-                    loginBanner = SOLNOTEC_String.TELNETLOGINREJECTED;
+                    loginFailure = SOLNOTEC_String.TELNETLOGINREJECTED;
                     return false;
                 }
                 if (Regex.IsMatch(trafficIn, SOLNOTEC_Regex.PROMPTUSERNAME, RegexOptions.IgnoreCase))
@@ -414,7 +414,7 @@ namespace SOLNOTEC.Devices
                     // were refused.
                     if (passwordIsSent)
                     {
-                        loginBanner = SOLNOTEC_String.TELNETLOGINREJECTED;
+                        loginFailure = SOLNOTEC_String.TELNETLOGINREJECTED;
                         return false;
                     }
                     telnet.SendReceiveString(username);
@@ -450,7 +450,7 @@ namespace SOLNOTEC.Devices
                 #endregion
             }
             // Running through all 10 reads without reaching a prompt counts as a rejected login.
-            loginBanner = SOLNOTEC_String.TELNETLOGINREJECTED;
+            loginFailure = SOLNOTEC_String.TELNETLOGINREJECTED;
             return false;
         }
 
@@ -459,7 +459,7 @@ namespace SOLNOTEC.Devices
             onConsole?.Invoke($"{nameof(send)} {commandToSend}");
             List<string> lines;
             string response = string.Empty;
-            string blurb;
+            string page;
             int i;
 
             string promptSearch = promptPrefix == string.Empty ? string.Empty : $"{Regex.Escape(promptPrefix)}{SOLNOTEC_Regex.PROMPTSUFFIXCHARACTERS}";
@@ -468,19 +468,19 @@ namespace SOLNOTEC.Devices
             // command.
             for (i = 0; i < minRefreshSeconds; i++)
             {
-                blurb = telnet.SendReceiveString($"{SOLNOTEC_Regex.PROMPTSEARCHSTART}{promptSearch}{SOLNOTEC_Regex.PROMPTSEARCHEND}", timeoutMs);
+                page = telnet.SendReceiveString($"{SOLNOTEC_Regex.PROMPTSEARCHSTART}{promptSearch}{SOLNOTEC_Regex.PROMPTSEARCHEND}", timeoutMs);
                 // A read that times out ends the loop and keeps whatever was gathered so far.
-                if (blurb == null) { break; }
+                if (page == null) { break; }
                 // A page that ends in the more marker has the marker removed and gets an empty
                 // line sent to request the next page.
-                if (blurb.EndsWith(SOLNOTEC_String.PROMPTSUFFIXMORE))
+                if (page.EndsWith(SOLNOTEC_String.PROMPTSUFFIXMORE))
                 {
-                    response += blurb.Replace(SOLNOTEC_String.PROMPTSUFFIXMORE, string.Empty);
+                    response += page.Replace(SOLNOTEC_String.PROMPTSUFFIXMORE, string.Empty);
                     telnet.SendReceiveString(string.Empty);  // Next page.
                 }
                 else
                 {
-                    response += blurb;
+                    response += page;
                     break;
                 }
             }
@@ -505,14 +505,14 @@ namespace SOLNOTEC.Devices
 
         // ::::::::::::::::::::::::::::::::::::: UTIL ::::::::::::::::::::::::::::::::::::::::
 
-        private void login()
+        private void reportLoginFailure()
         {
-            onConsole?.Invoke($"{SOLNOTEC_String.LOGIN} {loginBanner}");
+            onConsole?.Invoke($"{SOLNOTEC_String.LOGIN} {loginFailure}");
             // Its nice not to report twice due to connection issues and then the first refresh.
             if (hasReportedConnectionIssue) { return; }
             hasReportedConnectionIssue = true;
             // Anything other than a rejected login is reported as a bad address.
-            if (loginBanner == SOLNOTEC_String.TELNETLOGINREJECTED) { onInvalidLogin?.Invoke(); return; }
+            if (loginFailure == SOLNOTEC_String.TELNETLOGINREJECTED) { onInvalidLogin?.Invoke(); return; }
             onInvalidIP?.Invoke();  // Connection or some password prompt issue we can't understand (maybe none available).
         }
 
@@ -541,22 +541,22 @@ namespace SOLNOTEC.Devices
                     return true;
                 }
             }
-            catch (Exception e) { onException?.Invoke(SOLNOTEC_String.COMMNICATIONSFAILED, e); }
+            catch (Exception e) { onException?.Invoke(SOLNOTEC_String.COMMUNICATIONSFAILED, e); }
             return false;
         }
 
-        private void portLinkUpdate(bool updateAs)
+        private void portLinkUpdate(bool available)
         {
-            onConsole?.Invoke($"{nameof(portLinkUpdate)} {updateAs}");
+            onConsole?.Invoke($"{nameof(portLinkUpdate)} {available}");
             // Only ports whose availability changes get onUpdate, working from a copy of the list.
-            foreach (AraknisPort port in Ports.Where(x => x.isAvailable != updateAs).ToList()) { port.isAvailable = updateAs; onUpdate?.Invoke(port); }
+            foreach (AraknisPort port in Ports.Where(x => x.isAvailable != available).ToList()) { port.isAvailable = available; onUpdate?.Invoke(port); }
         }
 
         private void telnetReset()
         {
-            // A reset of the session counts as a connection failure, so login() reports a bad
-            // address.
-            loginBanner = SOLNOTEC_String.TELNETCONNECTIONFAILED;
+            // A reset of the session counts as a connection failure, so reportLoginFailure() reports
+            // a bad address.
+            loginFailure = SOLNOTEC_String.TELNETCONNECTIONFAILED;
         }
         #endregion
     }
