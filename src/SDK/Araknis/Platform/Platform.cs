@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Devices;
@@ -123,7 +122,7 @@ namespace SOLNOTEC.SDK.Araknis.Platform
             // This must be filled in before the configuration controller is built from Args.
             CPLLCIO.fillIn(getDefinitionBody().Args.Definition.Items);
 
-            ConfigurationController = new Crestron.DeviceDrivers.SDK.EntityModel.DelegateDataDrivenConfigurationController(getDefinitionBody().Args,
+            ConfigurationController = new DelegateDataDrivenConfigurationController(getDefinitionBody().Args,
                 ApplyConfigurationItems,
                 null,
                 null
@@ -182,18 +181,13 @@ namespace SOLNOTEC.SDK.Araknis.Platform
         private void testConnection()
         {
             onConsole?.Invoke(DNC);
-            string username;
-            string password;
-            string hostname;
-            username = getDefinitionBody().getString(USERNAME_LABEL) ?? string.Empty;
+            string username = getDefinitionBody().getString(USERNAME_LABEL) ?? string.Empty;
 
-            password = getDefinitionBody().getString(PASSWORD_LABEL) ?? string.Empty;
+            string password = getDefinitionBody().getString(PASSWORD_LABEL) ?? string.Empty;
 
-            hostname = getDefinitionBody().getString(IP_ADDRESS_LABEL) ?? string.Empty;
+            string hostname = getDefinitionBody().getString(IP_ADDRESS_LABEL) ?? string.Empty;
 
-            string tempInfo;
-
-            tempInfo = username + "," + password + "," + hostname;
+            string tempInfo = username + "," + password + "," + hostname;
 
             lock (cachedLock)
             {
@@ -240,8 +234,7 @@ namespace SOLNOTEC.SDK.Araknis.Platform
         private static string[] parseIPAddress(string ip)
         {
             ip = ip ?? "";
-            string[] addresses = ip.Split(new Char[] { ',', ';', ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
-            return addresses;
+            return ip.Split(new Char[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
@@ -337,10 +330,8 @@ namespace SOLNOTEC.SDK.Araknis.Platform
                 // Only AraknisSwitch instances that filterPairedDevice does not exclude become
                 // paired devices.
                 if (!(pd is AraknisSwitch device) || filterPairedDevice(pd)) return;
-                CPLLCSDKPairedListRelays relaysDeviceController;
-
                 // Math.Max keeps at least one relay slot when a switch reports zero ports.
-                relaysDeviceController = new CPLLCSDKPairedListRelays(this, device, DLLC, Math.Max(1, device.PortCount), hasWebInterface(), null, false);
+                CPLLCSDKPairedListRelays relaysDeviceController = new CPLLCSDKPairedListRelays(this, device, DLLC, Math.Max(1, device.PortCount), hasWebInterface(), null, false);
 
                 foreach (AraknisPort outlet in device.Ports)
                 {
