@@ -1,8 +1,5 @@
-using SOLNOTEC.BaseClass;
-using SOLNOTEC.Support;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace SOLNOTEC.BaseClass
 {
@@ -365,17 +362,16 @@ namespace SOLNOTEC.BaseClass
 
         #region bool hasPosition
         /// <summary>
-        /// The backing field name differs from the property. hasTilt relies on this flag being
-        /// true, though nothing here enforces that dependency.
+        /// hasTilt relies on this flag being true, though nothing here enforces that dependency.
         /// </summary>
-        private bool _hasPositionFeedback = false;
+        private bool _hasPosition = false;
         /// <summary>
         /// flag that serial movement is available for the device
         /// </summary>
         public bool hasPosition
         {
-            get { return _hasPositionFeedback; }
-            set { _hasPositionFeedback = value; }
+            get { return _hasPosition; }
+            set { _hasPosition = value; }
         }
         #endregion
 
