@@ -185,7 +185,7 @@ namespace SOLNOTEC.SDK.Platform
         /// <summary>Console output is on while debug is.</summary>
         protected virtual void handleDebug()
         {
-            onConsole = debug.isOn ? toConsole : (Action<string>)null;
+            onConsole = debug.isOn ? toConsole : null;
         }
 
         public virtual void Dispose()
