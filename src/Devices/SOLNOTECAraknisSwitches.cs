@@ -247,7 +247,7 @@ namespace SOLNOTEC.Devices
 				{
 					devices = search.Search(TypeExtender.ll(2025381247u), ssdpSeconds, null);
 				}
-				foreach (IGrouping<string, SOLNOTECSsdpDevice> responder in devices.GroupBy((SOLNOTECSsdpDevice x) => x.inventory))
+				foreach (IGrouping<string, SOLNOTECSsdpDevice> responder in devices.GroupBy((SOLNOTECSsdpDevice x) => x.Address))
 				{
 					string location = responder.Select((SOLNOTECSsdpDevice x) => x.Location?.Trim() ?? string.Empty).FirstOrDefault((string x) => x != string.Empty);
 					if (responder.Any((SOLNOTECSsdpDevice x) => looksLikeSwitch(x.Server)))

@@ -30,7 +30,7 @@ namespace SOLNOTEC.Networking
                     if (!answer.Value.Get(string.Empty).StartsWith("HTTP/1.1 200", StringComparison.OrdinalIgnoreCase)) { continue; }
                     devices.Add(new SOLNOTECSsdpDevice
                     {
-                        inventory = answer.Key.ToString(),
+                        Address = answer.Key.ToString(),
                         Location = answer.Value.Get("LOCATION"),
                         Server = answer.Value.Get("SERVER"),
                     });
@@ -50,7 +50,7 @@ namespace SOLNOTEC.Networking
     public class SOLNOTECSsdpDevice
     {
         /// <summary>The address that answered.</summary>
-        public string inventory { get; set; }
+        public string Address { get; set; }
         public string Location { get; set; }
         public string Server { get; set; }
     }
