@@ -42,16 +42,16 @@ namespace SOLNOTEC.License
 
 		public bool isOn => _isOn;
 
-		private void setIsOn(bool b)
+		private void setIsOn(bool on)
 		{
-			_isOn = b;
+			_isOn = on;
 		}
 
 		public string driverVersion => _driverVersion;
 
-		private void setDriverVersion(string b)
+		private void setDriverVersion(string version)
 		{
-			_driverVersion = b;
+			_driverVersion = version;
 		}
 
 		public SOLNOTECDebugSwitch(Assembly assembly, string module, bool atStart)
@@ -175,7 +175,7 @@ namespace SOLNOTEC.License
 			onException?.Invoke(message, e);
 		}
 
-		private void flagChanged(bool b)
+		private void flagChanged(bool isSet)
 		{
 			replaceIsOn();
 		}
